@@ -8,7 +8,7 @@ namespace Adressbook
 {
 	/// <summary>
 	/// One upcoming birthday: the person, whole days until it (0 to 30), and age stored negated as
-	/// birth year minus current year.
+	/// birth year minus the year of that birthday.
 	/// </summary>
 	struct birthdayCandidate
 	{
@@ -102,23 +102,23 @@ namespace Adressbook
 			{
 				try
 				{
-					// An empty or unparsable birthday throws here, and 29 February throws in a
-					// non-leap target year; the empty catch skips such entries.
+					// An empty or unparsable birthday throws here; the empty catch skips such
+					// entries. AddYears moves 29 February to the 28th in a non-leap target year.
 					birthday = DateTime.Parse(p.birthday);
 					year = now.Year;
-					next = new DateTime(year, birthday.Month, birthday.Day);
+					next = birthday.AddYears(year - birthday.Year);
 					// A birthday already past this year moves to next year; a birthday today stays
 					// at 0 days.
 					if(next < now)
 					{
 						year = now.Year+1;
-						next = new DateTime(year, birthday.Month, birthday.Day);
+						next = birthday.AddYears(year - birthday.Year);
 					}
 					// Both dates are at midnight, so Days is a whole count of days.
 					TimeSpan delta = new TimeSpan(next.Ticks - now.Ticks);
-					// Negative by design: born 1980, now 2024 gives -44, which is shown as 44
-					// after negation below.
-					int age = birthday.Year - now.Year;
+					// Negative by design: born 1980, next birthday in 2024 gives -44, which is
+					// shown as 44 after negation below.
+					int age = birthday.Year - year;
 					if(delta.Days<31 && delta.Days>-1)
 					{
 						birthdayCandidate bc = new birthdayCandidate(p, delta.Days, age);

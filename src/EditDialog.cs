@@ -168,9 +168,8 @@ namespace Adressbook
 			else { sexButton.Text = "( Sex )"; sexButton.TextAlign = ContentAlignment.MiddleCenter; }
 
 			// A "-" format marks no birthday. The picker shows only a dash, and the Person getter
-			// turns it back into an empty string. An entry without a last name is treated the same
-			// way.
-			if(nameTB.Text.Length<1 || p.birthday == "") datePicker.CustomFormat = "-";
+			// turns it back into an empty string. A new entry has no birthday yet (null).
+			if(String.IsNullOrEmpty(p.birthday)) datePicker.CustomFormat = "-";
 			else datePicker.Value = DateTime.Parse(p.birthday);
 			// A missing first or last name gives the form the title of a new entry.
 			if(nameTB.Text.Length<1 || firstNameTB.Text.Length<1) this.Text = "New Entry";

@@ -257,11 +257,6 @@ namespace Adressbook
 
 			listView.Sorting = SortOrder.None;
 			listView.TabIndex = 0;
-
-			// Only the default name is made absolute against the program folder. A name taken from
-			// the registry is kept as it is. LoadData has already opened the file by this point,
-			// using the name as it stood then.
-			if (fileName == "data.xml") fileName = Application.StartupPath + "\\" + fileName;
 		}
 		/// <summary>
 		/// performes the action requested by user
@@ -601,8 +596,8 @@ namespace Adressbook
 		/// </summary>
 		private void ListView_Changed(object sender, System.EventArgs e)
 		{
-			// The list is rebuilt on every click or selection change. The status bar is refreshed
-			// only when at least one row is selected.
+			// The list is rebuilt on every click or selection change, and the status bar with it,
+			// so it is cleared when no row is selected.
 			selectedIndices.Clear(); 
 			if (listView.Items.Count != 0) {
 				slv = new ListView.SelectedListViewItemCollection(listView);
@@ -611,9 +606,9 @@ namespace Adressbook
 						int index = Convert.ToInt32(lvi.Tag);
 						selectedIndices.Add(index);
 					}
-					UpdateStatusbar();
 				}
 			}
+			UpdateStatusbar();
 		}
 		/// <summary>
 		/// double click on an items calls the (edit-) dialog
@@ -659,6 +654,10 @@ namespace Adressbook
 			/*****************************/
 			// Loading Data-File
 			/*****************************/	
+			// Only the default name is made absolute against the program folder, so the file is
+			// read and saved in the same place whatever the working folder. A name taken from the
+			// registry is kept as it is.
+			if (fileName == "data.xml") fileName = Application.StartupPath + "\\" + fileName;
 			FileInfo fi = new FileInfo(fileName);
 
 			if (fi.Exists)
@@ -672,10 +671,12 @@ namespace Adressbook
 					XmlReader reader = new XmlTextReader(inFile) { DtdProcessing = DtdProcessing.Ignore };
 					Data data = (Data)serializer.Deserialize(reader);
 					// The loaded list replaces the empty one. If reading fails, the book starts
-					// empty and the error is shown.
+					// empty and the error is shown. The unreadable file is first copied to a name
+					// ending in .bak, because the next save writes over it.
 					entries = data.Entries;
 				}
 				catch {
+					try { File.Copy(fileName, fileName + ".bak", true); } catch {}
 					MessageBox.Show("Couldn't read file " + fileName, "Error");
 				}
 				finally {
@@ -775,10 +776,11 @@ namespace Adressbook
 			int firstNameIndex = -1, nameIndex = -1, birthIndex = -1, phoneIndex = -1, emailIndex = -1, streetIndex = -1;
 			int zipIndex = -1, cityIndex = -1, mobileIndex = -1, infoIndex = -1, sexIndex = -1;
 			if (ofd.ShowDialog() == DialogResult.OK) {
+				StreamReader sr = null;
 				try {
 					// Encoding 0 is the system's default ANSI code page. Export uses the same
 					// encoding, so exported files read back unchanged.
-					StreamReader sr = new StreamReader(ofd.FileName, System.Text.Encoding.GetEncoding(0), false);
+					sr = new StreamReader(ofd.FileName, System.Text.Encoding.GetEncoding(0), false);
 					int columns = 0, rows = 0; 
 					string line;
 
@@ -809,8 +811,9 @@ namespace Adressbook
 						Person p2 = new Person("", "", "", "", "", "", "", "", "", "", "");
 						string[] staffing = line.Split(splitter);
 						// Each row is copied into the header-sized array, so fields are read by
-						// their header position.
-						staffing.CopyTo(values, 0);
+						// their header position. Missing fields are empty, and fields past the
+						// header are ignored.
+						for (int i = 0; i < columns; i++) values[i] = i < staffing.Length ? staffing[i] : "";
 						// The counter counts known header columns, not filled values. Rows are
 						// added whenever the header has at least two known columns besides Sex,
 						// even if the values themselves are empty.
@@ -850,6 +853,9 @@ namespace Adressbook
 				catch {
 					MessageBox.Show("This is not a valid textfile!", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				}
+				finally {
+					if (sr != null) sr.Close();
+				}
 			}
 		}
 		/// <summary>
@@ -866,38 +872,42 @@ namespace Adressbook
 			if ( sfd.ShowDialog() == DialogResult.OK ) {
 				StreamWriter sw = new StreamWriter(sfd.FileName, false, System.Text.Encoding.GetEncoding(0)); 
 				
-				string s = null;
-				//build first line with coloumn-captions
-				for (int i = 0; i<11; i++)  {
-					// Eleven captions are written with a tab between them and none at the end.
-					// They use the same names that import looks for, so an exported file can be
-					// imported again.
-					if (i < 10)	s = s + rowNames[i] + "\t";
-					else s = s + rowNames[i];
-				}
-				sw.WriteLine(s);	
-
-				foreach (Person p2 in entries) {
-					//build line
-					if (p2.birthday.Length > 0) {
-						DateTime dt = DateTime.Parse(p2.birthday);
-						// As in SaveData, the birthdays in entries are rewritten in place.
-						p2.birthday = dt.Year + "-" + dt.Month + "-" + dt.Day;
+				try {
+					string s = null;
+					//build first line with coloumn-captions
+					for (int i = 0; i<11; i++)  {
+						// Eleven captions are written with a tab between them and none at the end.
+						// They use the same names that import looks for, so an exported file can be
+						// imported again.
+						if (i < 10)	s = s + rowNames[i] + "\t";
+						else s = s + rowNames[i];
 					}
-					s = p2.firstName + "\t";
-					s = s + p2.name + "\t";
-					s = s + p2.birthday + "\t";
-					s = s + p2.phone + "\t";
-					s = s + p2.email + "\t";
-					s = s + p2.street + "\t";
-					s = s + p2.zip + "\t";
-					s = s + p2.city + "\t";
-					s = s + p2.mobile + "\t";
-					s = s + p2.info+ "\t";
-					s = s + p2.sex;
-					sw.WriteLine(s);
+					sw.WriteLine(s);	
+
+					foreach (Person p2 in entries) {
+						//build line
+						if (p2.birthday.Length > 0) {
+							DateTime dt = DateTime.Parse(p2.birthday);
+							// As in SaveData, the birthdays in entries are rewritten in place.
+							p2.birthday = dt.Year + "-" + dt.Month + "-" + dt.Day;
+						}
+						s = p2.firstName + "\t";
+						s = s + p2.name + "\t";
+						s = s + p2.birthday + "\t";
+						s = s + p2.phone + "\t";
+						s = s + p2.email + "\t";
+						s = s + p2.street + "\t";
+						s = s + p2.zip + "\t";
+						s = s + p2.city + "\t";
+						s = s + p2.mobile + "\t";
+						s = s + p2.info+ "\t";
+						s = s + p2.sex;
+						sw.WriteLine(s);
+					}
 				}
-				sw.Close();
+				finally {
+					sw.Close();
+				}
 			}
 		}
 		/// <summary>

@@ -54,6 +54,14 @@ namespace Adressbook.Tests
 			Assert.Equal(new[] { "First Name", "Last Name", "Birthday", "Telephone" }, Headers());
 			Assert.Equal(DateTime.Parse("1975-12-20").ToString("d"), Column(2)[0]);
 			Assert.Equal("3 entries", Status());
+
+			form.Close();
+			string file = Path.Combine(folder, "data.xml");
+			File.WriteAllText(file, "<Data>");
+			Answer(Reply(DialogResult.OK));
+			form = new MainForm();
+			Assert.Equal(new[] { "Error" }, titles.ToArray());
+			Assert.Equal("<Data>", File.ReadAllText(file + ".bak"));
 		}
 
 		[Fact]
@@ -75,17 +83,21 @@ namespace Adressbook.Tests
 		[Fact]
 		public void EditWritesChangesBackAndDropsEntriesWithoutNames()
 		{
-			Start(P("Anna", "Zimmer", "1980-3-7"), P("Bob", "Miller", ""));
+			Start(P("Anna", "Zimmer", "1980-3-7"), P("Bob", "Miller", ""), P("Cleo", "", "1975-12-20"));
 			Answer(Fill("cityTB", "Bonn"));
-			EditRow(1);
+			EditRow(2);
 			Assert.Equal(new[] { "Edit Entry" }, titles.ToArray());
 			Assert.Equal("Bonn", ((Person)Entries()[0]).city);
 			Assert.Equal("1980-03-07", ((Person)Entries()[0]).birthday);
 
-			Answer(Fill("firstNameTB", "B", "nameTB", ""));
+			Answer(Reply(DialogResult.OK));
 			EditRow(0);
-			Assert.Equal(new[] { "Zimmer" }, Column(1));
-			Assert.Equal("1 entry", Status());
+			Assert.Equal("1975-12-20", ((Person)Entries()[2]).birthday);
+
+			Answer(Fill("firstNameTB", "B", "nameTB", ""));
+			EditRow(1);
+			Assert.Equal(new[] { "", "Zimmer" }, Column(1));
+			Assert.Equal("2 entries", Status());
 		}
 
 		[Fact]
@@ -123,7 +135,6 @@ namespace Adressbook.Tests
 		[Fact]
 		public void FindBirthdaysListsTheNextThirtyDaysByDaysLeft()
 		{
-			DateTime today = DateTime.Today;
 			Start(Born(10, "Ten"), Born(2, "Two"), Born(31, "Late"), Born(-1, "Past"), P("No", "Date", ""), Born(30, "Last"), Born(0, "Today"));
 			string[] days = null, sortedDays = null, ages = null;
 			Answer(delegate(Form f) {
@@ -139,7 +150,7 @@ namespace Adressbook.Tests
 			Assert.Equal(new[] { "4 birthdays within the next 30 days:" }, titles.ToArray());
 			Assert.Equal(new[] { "0", "2", "10", "30" }, days);
 			Assert.Equal(days, sortedDays);
-			Assert.Equal((28 - (today.AddDays(30).Year - today.Year)).ToString(), ages[3]);
+			Assert.Equal(new[] { "28", "28", "28", "28" }, ages);
 			Assert.Equal("Birthdays within the next 30 days:", new BirthdayDialog(new ArrayList()).Text);
 			Assert.Equal("1 birthday within the next 30 days:", new BirthdayDialog(new ArrayList { Born(0, "Today") }).Text);
 		}
@@ -184,6 +195,21 @@ namespace Adressbook.Tests
 			form = new MainForm();
 			Assert.Equal(new[] { "First Name", "Last Name", "Birthday", "Telephone" }, Headers());
 			Assert.Equal("Bonn", ((Person)Entries()[0]).city);
+
+			// Without settings the data file in the program folder is read, where saving writes it.
+			Registry.CurrentUser.DeleteSubKeyTree(Key, false);
+			string programData = Application.StartupPath + "\\data.xml";
+			File.Copy(Path.Combine(folder, "data.xml"), programData, true);
+			File.Delete(Path.Combine(folder, "data.xml"));
+			try {
+				form = new MainForm();
+				Assert.Equal(new[] { "Zimmer" }, Column(1));
+			}
+			finally {
+				form.Close();
+				form = null;
+				File.Delete(programData);
+			}
 		}
 
 		[Fact]
@@ -206,7 +232,7 @@ namespace Adressbook.Tests
 		{
 			Start(P("Anna", "Zimmer", ""));
 			string good = Path.Combine(folder, "good.txt"), bad = Path.Combine(folder, "bad.txt");
-			File.WriteAllLines(good, new[] { "City\tLast Name\tShoe\tFirst Name\tBirthday", "Bonn\tAdams\t42\tEva\t1990-01-05" });
+			File.WriteAllLines(good, new[] { "City\tLast Name\tShoe\tFirst Name\tBirthday", "Bonn\tAdams\t42\tEva\t1990-01-05", "Kiel\tBerg", "Ulm\tCole\t40\tUte\t\t3" });
 			File.WriteAllLines(bad, new[] { "Last Name\tShoe", "Berg\t40" });
 			Answer(FileName(good), Reply(DialogResult.OK), FileName(bad), Reply(DialogResult.OK));
 			MenuClick("&File", "&Import");
@@ -214,9 +240,11 @@ namespace Adressbook.Tests
 
 			Assert.Equal("Success", titles[1]);
 			Assert.Equal("Error", titles[3]);
-			Assert.Equal(new[] { "Adams", "Zimmer" }, Column(1));
+			Assert.Equal(new[] { "Adams", "Berg", "Cole", "Zimmer" }, Column(1));
 			Person p = (Person)Entries()[1];
 			Assert.Equal(new[] { "Eva", "Adams", "1990-1-5", "Bonn", "" }, new[] { p.firstName, p.name, p.birthday, p.city, p.phone });
+			p = (Person)Entries()[2];
+			Assert.Equal(new[] { "", "Berg", "", "Kiel" }, new[] { p.firstName, p.name, p.birthday, p.city });
 		}
 
 		[Fact]
