@@ -28,7 +28,9 @@ namespace Adressbook.Tests
 		{
 			Registry.CurrentUser.DeleteSubKeyTree(Key, false);
 			oldFolder = Environment.CurrentDirectory;
-			folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+			// One fixed folder, because Mono's file dialog opens in the folder it last used and
+			// fails when that folder is gone.
+			folder = Path.Combine(Path.GetTempPath(), "AdressbookTests");
 			Directory.CreateDirectory(folder);
 			Environment.CurrentDirectory = folder;
 			timer.Interval = 50;
