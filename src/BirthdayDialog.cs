@@ -130,7 +130,7 @@ namespace Adressbook
 			// order.
 			for(int i=0; i<31; i++) foreach(birthdayCandidate bc in candidates) if(bc.daysToGo==i) sorted.Add(bc);
 
-			ListViewItem[] nex=new ListViewItem[sorted.Count];
+			ListViewItem[] items=new ListViewItem[sorted.Count];
 			int count=0;
 			foreach(birthdayCandidate bc in sorted)
 			{
@@ -140,10 +140,10 @@ namespace Adressbook
 				string age = (-bc.age).ToString();
 				lvi.SubItems.Add(bc.daysToGo.ToString());
 				lvi.SubItems.Add(age);
-				nex[count] = lvi;
+				items[count] = lvi;
 				count++;
 			}
-			listView.Items.AddRange(nex);
+			listView.Items.AddRange(items);
 			return sorted.Count;
 		}
 	}

@@ -402,7 +402,7 @@ namespace Adressbook
 		/// </summary>
 		private void Menu_RemoveDuplicates_Clicked(object sender, System.EventArgs e)
 		{
-			int loopCounter = 0;
+			int duplicateCount = 0;
 			ArrayList entriesToRemove = new ArrayList();
 			
 			this.Cursor = Cursors.WaitCursor;
@@ -420,18 +420,18 @@ namespace Adressbook
 						entriesToRemove.Add(p2);
 						// The counter always equals the number of distinct entries marked for
 						// removal.
-						loopCounter = entriesToRemove.Count;
+						duplicateCount = entriesToRemove.Count;
 					}
 				}
 			}
 			}
 			this.Cursor = Cursors.Default;
 						
-			if (loopCounter == 0) {
+			if (duplicateCount == 0) {
 				MessageBox.Show("No duplicates found!", "Searched for duplicates", MessageBoxButtons.OK, MessageBoxIcon.Information);
 				return;
 			}
-			if (loopCounter == 1) { 
+			if (duplicateCount == 1) { 
 				if (MessageBox.Show("1 duplicate found - remove it?", "Searched for duplicates", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) {
 					foreach (Person p in entriesToRemove) 
 						entries.Remove(p);
@@ -440,7 +440,7 @@ namespace Adressbook
 				}
 			}
 			else {
-				if (MessageBox.Show(loopCounter.ToString() + " duplicates found - remove them?", "Searched for duplicates", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) {	
+				if (MessageBox.Show(duplicateCount.ToString() + " duplicates found - remove them?", "Searched for duplicates", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes) {	
 					foreach (Person p in entriesToRemove) 
 						entries.Remove(p);
 					UpdateListView(false);
@@ -809,11 +809,11 @@ namespace Adressbook
 
 					while ((line = sr.ReadLine()) != null) {
 						Person p2 = new Person("", "", "", "", "", "", "", "", "", "", "");
-						string[] staffing = line.Split(splitter);
+						string[] fields = line.Split(splitter);
 						// Each row is copied into the header-sized array, so fields are read by
 						// their header position. Missing fields are empty, and fields past the
 						// header are ignored.
-						for (int i = 0; i < columns; i++) values[i] = i < staffing.Length ? staffing[i] : "";
+						for (int i = 0; i < columns; i++) values[i] = i < fields.Length ? fields[i] : "";
 						// The counter counts known header columns, not filled values. Rows are
 						// added whenever the header has at least two known columns besides Sex,
 						// even if the values themselves are empty.
