@@ -115,7 +115,7 @@ namespace Adressbook
 						next = birthday.AddYears(year - birthday.Year);
 					}
 					// Both dates are at midnight, so Days is a whole count of days.
-					TimeSpan delta = new TimeSpan(next.Ticks - now.Ticks);
+					TimeSpan delta = next - now;
 					// Negative by design: born 1980, next birthday in 2024 gives -44, which is
 					// shown as 44 after negation below.
 					int age = birthday.Year - year;

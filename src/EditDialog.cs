@@ -69,7 +69,7 @@ namespace Adressbook
 			datePicker.CustomFormat = "yyyy MMMM dd";
 			// Default date for a new entry; InitControls replaces it when the person has a
 			// birthday.
-			datePicker.Value = DateTime.Parse(1950 + "-01-01");
+			datePicker.Value = new DateTime(1950, 1, 1);
 			// Any date change restores the visible format, which ends the "-" no-birthday state.
 			datePicker.ValueChanged += new EventHandler(DatePicker_ValueChanged);
 			streetTB.Location = new Point(5, 60); streetTB.Size = new Size(130, 20);

@@ -58,8 +58,7 @@ namespace Adressbook
 			// the registry has to be known before it is clamped to the screen.
 			LoadData();
 
-			Screen s = Screen.PrimaryScreen;
-			Rectangle r = s.WorkingArea;
+			Rectangle r = Screen.PrimaryScreen.WorkingArea;
 			// Clamps the stored size to the primary screen's working area so the window fits even
 			// if it was saved on a larger display.
 			if (this.Width > r.Width)
@@ -293,13 +292,11 @@ namespace Adressbook
 		/// </summary>
 		private void ListView_KeyDown(object sender, KeyEventArgs e)
 		{
-			string s = null;
-			s = e.KeyCode.ToString();
-			switch (s)
+			switch (e.KeyCode)
 			{
-				case "Delete": Menu_Delete_Clicked(this, EventArgs.Empty); break;
-				case "Enter": CallUpdateDialog(); break;
-				case "F1": 
+				case Keys.Delete: Menu_Delete_Clicked(this, EventArgs.Empty); break;
+				case Keys.Enter: CallUpdateDialog(); break;
+				case Keys.F1: 
 					try{Process.Start(Application.StartupPath + "\\help.chm");}
 						catch(Exception){MessageBox.Show("The file \"help.chm\" was not found. Please visit www.addressbook-help.example", "Helpfile not found", MessageBoxButtons.OK, MessageBoxIcon.Warning);}
 					break;
@@ -461,33 +458,31 @@ namespace Adressbook
 		/// </summary>
 		private void Menu_View_Clicked(object sender, System.EventArgs e)
 		{
-			bool action = true;
 			// From here on, miView holds the clicked item rather than the View menu.
 			miView = (MenuItem)sender;
 
 			switch(miView.Text)
 			{
 				case "Telephone":
-					// XOR with true toggles the flag.
-					telephone ^= action;
+					telephone = !telephone;
 					break;
 				case "Email":
-					email ^= action;
+					email = !email;
 					break;
 				case "Street":
-					street ^= action;
+					street = !street;
 					break;
 				case "Zip":
-					zip ^= action;
+					zip = !zip;
 					break;
 				case "City":
-					city ^= action;
+					city = !city;
 					break;
 				case "Mobile":
-					mobile ^= action;
+					mobile = !mobile;
 					break;
 				case "Info":
-					info ^= action;
+					info = !info;
 					break;
 				case "Reset View":
 					//reset the widths of the columns
@@ -513,7 +508,7 @@ namespace Adressbook
 					info = false;
 					break;
 				case "Show Toolbar":
-					toolbar ^= action;
+					toolbar = !toolbar;
                     // The panel height is recomputed because the toolbar's space changes.
                     panel.Height = this.ClientRectangle.Height - (toolbar ? 50 : 22);
 					break;
@@ -788,9 +783,8 @@ namespace Adressbook
 					// The column count comes from the tabs in the header line. A header "a\tb\tc"
 					// gives 3 columns.
 					columns = CharCount(line, "\t") + 1;
-					string[] values = new string[columns];
 					char[] splitter = {'\t'};
-					values = line.Split(splitter);
+					string[] values = line.Split(splitter);
 					// Header names must match rowNames exactly, case included. The columns can
 					// appear in any order, and unknown headers are ignored.
 					for (int i = 0; i < columns; i++) {
