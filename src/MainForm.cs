@@ -132,7 +132,7 @@ namespace Adressbook
 			// birthday column, which sorts as dates while all other columns sort as
 			// case-insensitive text.
 			Type[] coloumnSortingTypes = new Type[10];				
-			for (int i=0; i < 10; i++) coloumnSortingTypes[i] = typeof(ListViewTextCaseInsensitiveSort);
+			for (int i=0; i < coloumnSortingTypes.Length; i++) coloumnSortingTypes[i] = typeof(ListViewTextCaseInsensitiveSort);
 			coloumnSortingTypes[2] = typeof(ListViewDateSort);
 			sortManager = new ListViewSortManager(listView, coloumnSortingTypes);
 			
@@ -869,11 +869,11 @@ namespace Adressbook
 				try {
 					string s = null;
 					//build first line with coloumn-captions
-					for (int i = 0; i<11; i++)  {
+					for (int i = 0; i < rowNames.Length; i++)  {
 						// Eleven captions are written with a tab between them and none at the end.
 						// They use the same names that import looks for, so an exported file can be
 						// imported again.
-						if (i < 10)	s = s + rowNames[i] + "\t";
+						if (i < rowNames.Length - 1)	s = s + rowNames[i] + "\t";
 						else s = s + rowNames[i];
 					}
 					sw.WriteLine(s);	
