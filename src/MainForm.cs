@@ -458,10 +458,9 @@ namespace Adressbook
 		/// </summary>
 		private void Menu_View_Clicked(object sender, System.EventArgs e)
 		{
-			// From here on, miView holds the clicked item rather than the View menu.
-			miView = (MenuItem)sender;
+			MenuItem clickedItem = (MenuItem)sender;
 
-			switch(miView.Text)
+			switch(clickedItem.Text)
 			{
 				case "Telephone":
 					telephone = !telephone;
